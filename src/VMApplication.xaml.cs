@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using Apps.Log;
 using VisionMasterMain;
-using Apps.Data.MiscData;
 using System.IO;
 using VM.Core;
 using FrontendUI.WPF;

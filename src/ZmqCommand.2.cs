@@ -7,7 +7,6 @@ using Apps.Log;
 using Microsoft.Win32.SafeHandles;
 using System.Runtime.InteropServices;
 using VM.Utility;
-using VM.Utility.Setting;
 
 namespace VisionMaster
 {

@@ -17,7 +17,6 @@ using VM.Utility;
 using VM.PlatformSDKCS;
 using Apps.Log;
 using System.Text;
-using VM.Param;
 namespace VisionMaster.AppMainWindow
 {
     /// <summary>

@@ -19,7 +19,6 @@ using Apps.Log;
 using Frontend.Base;
 using Frontend.Base.Interface;
 using FrontendUI.WPF;
-using FrontendUI.WPF.Helper;
 using GlobalScriptUI;
 using Microsoft.CSharp.RuntimeBinder;
 using Mvvm.Commands;
@@ -31,7 +30,6 @@ using VM.PlatformSDKCS;
 using VM.User;
 using VM.UnRedo;
 using VM.Utility;
-using VM.Xml;
 using VisionMaster.Project;
 using VisionMasterMain;
 using VisionMasterMain.AppMainWindow;
@@ -43,7 +41,6 @@ using VisionMasterMain.Global;
 using Apps.UIHelper.Extern;
 using AccessUser = VM.User.AccessUser;
 using DelegateCommand = VM.Utility.DelegateCommand;
-using Apps.PcUI;
 using Apps.XmlUI;
 
 namespace VisionMaster.AppMainWindow
