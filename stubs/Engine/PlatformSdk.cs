@@ -1,0 +1,166 @@
+// Stand-in for the vision engine's platform SDK: keeps its settings in memory and reports success.
+using System;
+using VM.Server;
+
+namespace VM.PlatformSDKCS
+{
+    public class VmException : Exception
+    {
+        public int errorCode;
+        public string errorMessage;
+
+        public VmException(int errorCode, string errorMessage = null)
+            : base(errorMessage ?? ("Error 0x" + errorCode.ToString("X8")))
+        {
+            this.errorCode = errorCode;
+            this.errorMessage = errorMessage;
+        }
+    }
+
+    public class ImvsSdkDefine
+    {
+        public struct IMVS_AUTO_LOAD_SOLUTION_INFO
+        {
+            public uint nIfAutoLoad;
+            public uint nExecuteStatus;
+            public byte[] strPassWord;
+            public byte[] strSolutionPath;
+        }
+
+        public struct IMVS_PROCEDURE_CUSTOM_RUN_POLICY
+        {
+            public int nProcessID;
+            public int nThreadNum;
+            public byte[] chCpuCore;
+        }
+
+        public struct IMVS_PROCEDURE_CUSTOM_RUN_POLICY_LIST
+        {
+            public int nNum;
+            public IMVS_PROCEDURE_CUSTOM_RUN_POLICY[] stPolicyList;
+        }
+
+        public struct IMVS_PROCEDURE_RUN_POLICY
+        {
+            public IMVS_PROCEDURE_CUSTOM_RUN_POLICY_LIST stCustomRunPolicy;
+        }
+    }
+
+    public class ServerSDKManager
+    {
+        public static ServerSDKManager serverSDKManager = new ServerSDKManager();
+
+        public SolutionManager mSolutionManager = new SolutionManager();
+        public ModuleManager mModuleManager = new ModuleManager();
+        public GlobalModuleManager mGlobalModuleManager = new GlobalModuleManager();
+        public VmInterfaceManager mVmInterfaceManager = new VmInterfaceManager();
+    }
+
+    public class SolutionManager
+    {
+        private uint _autoSaveSolState;
+        private ImvsSdkDefine.IMVS_PROCEDURE_RUN_POLICY _runPolicy;
+
+        public virtual uint GetAutoSaveSolState()
+        {
+            return _autoSaveSolState;
+        }
+
+        public virtual void SetAutoSaveSolState(uint state)
+        {
+            _autoSaveSolState = state;
+        }
+
+        public virtual void StartGlobalScript()
+        {
+        }
+
+        public virtual ImvsSdkDefine.IMVS_PROCEDURE_RUN_POLICY GetRunPolicy()
+        {
+            return CopyPolicy(_runPolicy);
+        }
+
+        public virtual void SetRunPolicy(ImvsSdkDefine.IMVS_PROCEDURE_RUN_POLICY policy)
+        {
+            _runPolicy = CopyPolicy(policy);
+        }
+
+        // Copies the arrays, so the caller and the stored policy share none.
+        private static ImvsSdkDefine.IMVS_PROCEDURE_RUN_POLICY CopyPolicy(ImvsSdkDefine.IMVS_PROCEDURE_RUN_POLICY policy)
+        {
+            ImvsSdkDefine.IMVS_PROCEDURE_CUSTOM_RUN_POLICY[] list = policy.stCustomRunPolicy.stPolicyList;
+            ImvsSdkDefine.IMVS_PROCEDURE_CUSTOM_RUN_POLICY[] copy = new ImvsSdkDefine.IMVS_PROCEDURE_CUSTOM_RUN_POLICY[list?.Length ?? 0];
+            for (int i = 0; i < copy.Length; i++)
+            {
+                copy[i] = list[i];
+                copy[i].chCpuCore = (byte[])(list[i].chCpuCore ?? new byte[64]).Clone();
+            }
+            policy.stCustomRunPolicy.stPolicyList = copy;
+            return policy;
+        }
+    }
+
+    public class ModuleManager
+    {
+        public virtual void EnableCallBackModuResult(uint timeOut)
+        {
+        }
+    }
+
+    public class GlobalModuleManager
+    {
+        public bool IsGlobalScriptRunning { get; private set; }
+
+        public virtual int GlobalScriptStartRunOnce()
+        {
+            return 0;
+        }
+
+        public virtual int GlobalScriptStartContinueRun()
+        {
+            IsGlobalScriptRunning = true;
+            return 0;
+        }
+
+        public virtual int GlobalScriptStopRun()
+        {
+            IsGlobalScriptRunning = false;
+            return 0;
+        }
+    }
+
+    public class VmInterfaceManager
+    {
+        public virtual ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO? GetAutoLoadSolution()
+        {
+            VM.Server.ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO stored = new VM.Server.ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO();
+            ImvsSdkServerManager.ServerManager.IMVS_GetAutoLoadSolution(ref stored);
+            return new ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO
+            {
+                nIfAutoLoad = stored.nIfAutoLoad,
+                nExecuteStatus = stored.nExecuteStatus,
+                strPassWord = stored.strPassWord,
+                strSolutionPath = stored.strSolutionPath
+            };
+        }
+
+        public virtual void SetAutoLoadSolution(ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO info)
+        {
+            AutoLoadState.IfAutoLoad = info.nIfAutoLoad;
+            AutoLoadState.ExecuteStatus = info.nExecuteStatus;
+            AutoLoadState.PassWord = FixLen(info.strPassWord, 32);
+            AutoLoadState.SolutionPath = FixLen(info.strSolutionPath, 780);
+        }
+
+        // Copies into an array of the given size (zero-filled, cut when longer).
+        private static byte[] FixLen(byte[] source, int len)
+        {
+            byte[] result = new byte[len];
+            if (source != null)
+            {
+                Array.Copy(source, result, Math.Min(source.Length, len));
+            }
+            return result;
+        }
+    }
+}
