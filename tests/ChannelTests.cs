@@ -63,6 +63,11 @@ public class ChannelTests
             Assert.Equal(save + "*1*0", Request(socket, save + "*1"));
             Assert.True(File.Exists(path));
 
+            int load = 0x0ABC000A;
+            Assert.Equal(load + "*1*0", Request(socket, load + "*1*" + path));
+            Assert.Equal(path, VmSolution.Instance.SolutionPath);
+            Assert.Equal(load + "*1*" + VmSolution.ErrSolutionFile, Request(socket, load + "*1*" + path + ".missing"));
+
             int start = 0x0ABC0000;
             Assert.Equal(start + "*2*0*" + channel.localAddress, Request(socket, start + "*2"));
 
@@ -98,7 +103,7 @@ public class ChannelTests
     }
 
     [Fact]
-    public void SecondTransportTakesAFreePortAndDeliversMessages()
+    public async Task SecondTransportTakesAFreePortAndDeliversMessages()
     {
         TcpListener holder = null;
         try
@@ -145,6 +150,6 @@ public class ChannelTests
         }
 
         command.Dispose();
-        Assert.True(loop.Wait(5000));
+        Assert.Same(loop, await Task.WhenAny(loop, Task.Delay(5000)));
     }
 }

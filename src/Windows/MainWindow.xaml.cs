@@ -45,6 +45,9 @@ namespace VisionMasterMain
             // ChSet and EnSet raise this on the top node of the menu tree.
             _menuRoot.LangPropertyChanged += MenuRoot_LangPropertyChanged;
             LoadTexts();
+            // AccessManager exists now (the role button's binding made it): report the user logged
+            // in at start, so that the button shows that role.
+            AccessManagerHelper.SetLoginUser(CodeManager.GetInstance().GetLoginUser(), true);
         }
 
         private void LoadTexts()
