@@ -94,6 +94,7 @@ namespace FrontendUI.WPF
 
         public static FrontendWindow GetInstance()
         {
+            Init();
             if (_frontendWindow == null)
             {
                 _frontendWindow = new FrontendWindow();
@@ -103,6 +104,7 @@ namespace FrontendUI.WPF
 
         public static FrontendWindow GetFrontendWindow()
         {
+            Init();
             return _frontendWindow;
         }
 
