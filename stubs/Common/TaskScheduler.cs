@@ -11,7 +11,6 @@ namespace TaskScheduler
 
     public enum _TASK_RUNLEVEL
     {
-        TASK_RUNLEVEL_LUA = 0,
         TASK_RUNLEVEL_HIGHEST = 1
     }
 
@@ -38,7 +37,6 @@ namespace TaskScheduler
 
     public interface ITrigger
     {
-        _TASK_TRIGGER_TYPE2 Type { get; }
     }
 
     public interface ILogonTrigger : ITrigger
@@ -46,9 +44,8 @@ namespace TaskScheduler
         string Delay { get; set; }
     }
 
-    public interface ITriggerCollection : IEnumerable
+    public interface ITriggerCollection
     {
-        int Count { get; }
         ITrigger this[int index] { get; }
         ITrigger Create(_TASK_TRIGGER_TYPE2 type);
     }
@@ -60,7 +57,6 @@ namespace TaskScheduler
 
     public interface IAction
     {
-        _TASK_ACTION_TYPE Type { get; }
     }
 
     public interface IExecAction : IAction
@@ -69,10 +65,8 @@ namespace TaskScheduler
         string WorkingDirectory { get; set; }
     }
 
-    public interface IActionCollection : IEnumerable
+    public interface IActionCollection
     {
-        int Count { get; }
-        IAction this[int index] { get; }
         IAction Create(_TASK_ACTION_TYPE type);
     }
 
@@ -100,7 +94,6 @@ namespace TaskScheduler
 
     public interface IRegisteredTaskCollection : IEnumerable
     {
-        int Count { get; }
     }
 
     public interface ITaskFolder
@@ -170,11 +163,6 @@ namespace TaskScheduler
             _tasks = tasks;
         }
 
-        public int Count
-        {
-            get { return _tasks.Count; }
-        }
-
         public IEnumerator GetEnumerator()
         {
             return _tasks.GetEnumerator();
@@ -210,11 +198,6 @@ namespace TaskScheduler
 
     internal class LogonTrigger : ILogonTrigger
     {
-        public _TASK_TRIGGER_TYPE2 Type
-        {
-            get { return _TASK_TRIGGER_TYPE2.TASK_TRIGGER_LOGON; }
-        }
-
         public string Delay { get; set; }
     }
 
@@ -222,11 +205,6 @@ namespace TaskScheduler
     internal class TriggerCollection : ITriggerCollection
     {
         private readonly List<ITrigger> _triggers = new List<ITrigger>();
-
-        public int Count
-        {
-            get { return _triggers.Count; }
-        }
 
         public ITrigger this[int index]
         {
@@ -239,49 +217,23 @@ namespace TaskScheduler
             _triggers.Add(trigger);
             return trigger;
         }
-
-        public IEnumerator GetEnumerator()
-        {
-            return _triggers.GetEnumerator();
-        }
     }
 
     internal class ExecAction : IExecAction
     {
-        public _TASK_ACTION_TYPE Type
-        {
-            get { return _TASK_ACTION_TYPE.TASK_ACTION_EXEC; }
-        }
-
         public string Path { get; set; }
         public string WorkingDirectory { get; set; }
     }
 
-    // Indexes start at 1, as in the task scheduler.
     internal class ActionCollection : IActionCollection
     {
         private readonly List<IAction> _actions = new List<IAction>();
-
-        public int Count
-        {
-            get { return _actions.Count; }
-        }
-
-        public IAction this[int index]
-        {
-            get { return _actions[index - 1]; }
-        }
 
         public IAction Create(_TASK_ACTION_TYPE type)
         {
             IAction action = new ExecAction();
             _actions.Add(action);
             return action;
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return _actions.GetEnumerator();
         }
     }
 }
