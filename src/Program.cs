@@ -157,11 +157,13 @@ namespace VisionMaster
             return result != DialogResult.Yes;
         }
 
+        /// <summary>
+        /// Stops the run and closes the command channel. It saves nothing: the settings are stored
+        /// only when the user applies them, so an edit that was cancelled is not written at exit.
+        /// </summary>
         public static void DoClose()
         {
             ((IVMRun)VmSolution.Instance).ContinuousRunEnable = false;
-            MainData.SolutionData.SaveSolInfo();
-            MainData.SoftWareData.SaveSoftWareInfo();
             zmqCommand?.Dispose();
             zmqCommand = null;
         }

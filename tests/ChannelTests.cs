@@ -80,6 +80,20 @@ public class ChannelTests
             Libzmq.zmq_close(socket);
             Libzmq.zmq_ctx_shutdown(context);
             File.Delete(path);
+            Program.DoClose();
+        }
+    }
+
+    [Fact]
+    public void ClosingWhileTheLoopWaitsEndsTheLoop()
+    {
+        // A close that fell into the loop's receive aborted the process; the rounds vary that moment.
+        for (int i = 0; i < 16; i++)
+        {
+            BaseZmqCommand channel = Program.StartCommandChannel("tcp://127.0.0.1:9");
+            Thread.Sleep(100 + 50 * i);
+            Program.DoClose();
+            Assert.Same(channel.zmqTask, Task.WhenAny(channel.zmqTask, Task.Delay(5000)).Result);
         }
     }
 

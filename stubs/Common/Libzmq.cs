@@ -57,7 +57,7 @@ namespace Dorderix.Util
 
         public static IntPtr zmq_socket(IntPtr context, int type)
         {
-            return Native.zmq_socket(context, type);
+            return Register(Native.zmq_socket(context, type), new OpenSocket());
         }
 
         public static int zmq_setsockopt(IntPtr socket, int option, ref int value, int size)
@@ -89,8 +89,20 @@ namespace Dorderix.Util
             return Native.zmq_connect(socket, endpoint);
         }
 
-        // Under Mono the runtime's own signals can break a waiting receive (EINTR); it is started again.
+        // -1 at once on a socket that is closed; a close waits for a receive in progress.
         public static int zmq_recv(IntPtr socket, IntPtr buffer, int len, int flags)
+        {
+            OpenSocket entry = Find(socket);
+            if (entry == null)
+                return -1;
+            lock (entry)
+            {
+                return entry.Closed ? -1 : Receive(socket, buffer, len, flags);
+            }
+        }
+
+        // Under Mono the runtime's own signals can break a waiting receive (EINTR); it is started again.
+        private static int Receive(IntPtr socket, IntPtr buffer, int len, int flags)
         {
             int size;
             do
@@ -110,9 +122,17 @@ namespace Dorderix.Util
             return Native.zmq_send(socket, buffer, (UIntPtr)len, flags);
         }
 
+        // Waits for a receive in progress on the socket, then closes it; -1 when it is not open.
         public static int zmq_close(IntPtr socket)
         {
-            return Native.zmq_close(socket);
+            OpenSocket entry = Remove(socket);
+            if (entry == null)
+                return -1;
+            lock (entry)
+            {
+                entry.Closed = true;
+                return Native.zmq_close(socket);
+            }
         }
 
         public static int zmq_ctx_shutdown(IntPtr context)
@@ -120,21 +140,46 @@ namespace Dorderix.Util
             return Native.zmq_ctx_shutdown(context);
         }
 
-        // What a Lorvotec socket owns besides itself.
-        private class LorvotecSocket
+        // What the wrapper keeps for an open socket. Its lock is held while a receive waits, so
+        // that a close on another thread waits for it instead of closing under libzmq's feet.
+        private class OpenSocket
         {
             public IntPtr Context;
             public IntPtr Buffer;
+            public bool Closed;
         }
 
-        private static readonly Dictionary<IntPtr, LorvotecSocket> _lorvotecSockets = new Dictionary<IntPtr, LorvotecSocket>();
+        private static readonly Dictionary<IntPtr, OpenSocket> _sockets = new Dictionary<IntPtr, OpenSocket>();
 
-        private static LorvotecSocket FindLorvotec(IntPtr socket)
+        private static IntPtr Register(IntPtr socket, OpenSocket entry)
         {
-            lock (_lorvotecSockets)
+            if (socket != IntPtr.Zero)
             {
-                LorvotecSocket entry;
-                _lorvotecSockets.TryGetValue(socket, out entry);
+                lock (_sockets)
+                {
+                    _sockets[socket] = entry;
+                }
+            }
+            return socket;
+        }
+
+        private static OpenSocket Find(IntPtr socket)
+        {
+            lock (_sockets)
+            {
+                OpenSocket entry;
+                _sockets.TryGetValue(socket, out entry);
+                return entry;
+            }
+        }
+
+        private static OpenSocket Remove(IntPtr socket)
+        {
+            lock (_sockets)
+            {
+                OpenSocket entry;
+                if (_sockets.TryGetValue(socket, out entry))
+                    _sockets.Remove(socket);
                 return entry;
             }
         }
@@ -152,12 +197,8 @@ namespace Dorderix.Util
             // Unsent messages are dropped on close, so closing never waits.
             int linger = 0;
             Native.zmq_setsockopt(socket, ZMQ_LINGER, ref linger, (UIntPtr)4);
-            lock (_lorvotecSockets)
-            {
-                _lorvotecSockets[socket] = new LorvotecSocket { Context = context, Buffer = Marshal.AllocHGlobal(LorvotecBufferSize) };
-            }
             result = 0;
-            return socket;
+            return Register(socket, new OpenSocket { Context = context, Buffer = Marshal.AllocHGlobal(LorvotecBufferSize) });
         }
 
         // Option 0 is the receive timeout in ms.
@@ -179,14 +220,14 @@ namespace Dorderix.Util
         // Receives one message into the socket's own buffer; 0 when one came, -1 otherwise.
         public static int LorvotecReceive(IntPtr socket, ref IntPtr buffer, ref int bytes)
         {
-            LorvotecSocket entry = FindLorvotec(socket);
+            OpenSocket entry = Find(socket);
             if (entry == null)
                 return -1;
             lock (entry)
             {
-                if (entry.Buffer == IntPtr.Zero)
+                if (entry.Closed)
                     return -1;
-                int size = zmq_recv(socket, entry.Buffer, LorvotecBufferSize, 0);
+                int size = Receive(socket, entry.Buffer, LorvotecBufferSize, 0);
                 if (size < 0)
                     return -1;
                 buffer = entry.Buffer;
@@ -204,19 +245,15 @@ namespace Dorderix.Util
         // Closes the socket and its context and frees its buffer; waits for a receive in progress.
         public static int LorvotecClose(IntPtr socket)
         {
-            LorvotecSocket entry;
-            lock (_lorvotecSockets)
-            {
-                if (!_lorvotecSockets.TryGetValue(socket, out entry))
-                    return -1;
-                _lorvotecSockets.Remove(socket);
-            }
+            OpenSocket entry = Remove(socket);
+            if (entry == null)
+                return -1;
             lock (entry)
             {
+                entry.Closed = true;
                 int ret = Native.zmq_close(socket);
                 Native.zmq_ctx_term(entry.Context);
                 Marshal.FreeHGlobal(entry.Buffer);
-                entry.Buffer = IntPtr.Zero;
                 return ret;
             }
         }
