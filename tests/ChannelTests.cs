@@ -85,7 +85,7 @@ public class ChannelTests
     }
 
     [Fact]
-    public void ClosingWhileTheLoopWaitsEndsTheLoop()
+    public async Task ClosingWhileTheLoopWaitsEndsTheLoop()
     {
         // A close that fell into the loop's receive aborted the process; the rounds vary that moment.
         for (int i = 0; i < 16; i++)
@@ -93,7 +93,7 @@ public class ChannelTests
             BaseZmqCommand channel = Program.StartCommandChannel("tcp://127.0.0.1:9");
             Thread.Sleep(100 + 50 * i);
             Program.DoClose();
-            Assert.Same(channel.zmqTask, Task.WhenAny(channel.zmqTask, Task.Delay(5000)).Result);
+            Assert.Same(channel.zmqTask, await Task.WhenAny(channel.zmqTask, Task.Delay(5000)));
         }
     }
 

@@ -28,13 +28,8 @@ namespace VisionMasterMain
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            string entry = codeBox.Password;
-            if (string.IsNullOrEmpty(entry))
-            {
-                HikMessageBox.Show(AppLocalizationService.GetLang("请输入密码"), MessageIcons.Warning);
-                return;
-            }
-            if (entry != AccessAdministatorCode)
+            // An administrator code that was never set is matched by an empty entry.
+            if (codeBox.Password != (AccessAdministatorCode ?? ""))
             {
                 HikMessageBox.Show(AppLocalizationService.GetLang("密码错误"), MessageIcons.Error);
                 return;

@@ -14,7 +14,7 @@ namespace VisionMasterMain.AppMainWindow
     {
         private static readonly string[] TextKeys =
         {
-            "系统设置", "确定", "应用", "取消", "权限设置", "软件设置", "方案设置", "流程运行设置", "技术员", "操作员", "设置",
+            "系统设置", "确定", "应用", "取消", "权限设置", "软件设置", "方案设置", "流程运行设置", "管理员", "技术员", "操作员", "设置",
             "开机自启动", "延时时间", "优先前端", "前端独立运行时最大化", "后台运行", "自启动权限", "自动加载方案",
             "方案路径", "密码", "运行状态", "流程", "线程数"
         };
@@ -29,11 +29,13 @@ namespace VisionMasterMain.AppMainWindow
                 Resources[key] = AppLocalizationService.GetLang(key);
             }
 
-            // Only an administrator sets the other roles' codes.
+            // Only an administrator sets the roles' codes.
             if (CodeManager.GetInstance().GetLoginUser() == AccessUser.Administrator)
             {
                 bool isSet = false;
                 string code = "";
+                CodeManager.GetInstance().GetAdminCode(ref isSet, ref code);
+                adminCodeBox.Password = code;
                 CodeManager.GetInstance().GetTechCode(ref isSet, ref code);
                 techCodeBox.Password = code;
                 CodeManager.GetInstance().GetOperatorCode(ref isSet, ref code);
@@ -99,6 +101,11 @@ namespace VisionMasterMain.AppMainWindow
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             Close();
+        }
+
+        private void SetAdminCode_Click(object sender, RoutedEventArgs e)
+        {
+            CodeManager.GetInstance().SetAdminCode(adminCodeBox.Password);
         }
 
         private void SetTechCode_Click(object sender, RoutedEventArgs e)

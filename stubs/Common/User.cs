@@ -1,5 +1,6 @@
-// Stand-in for the sign-in (user code) service: roles and access codes kept in memory.
+// Stand-in for the sign-in (user code) service: the access codes kept in the program's settings, the logged-in role per run.
 using System;
+using VM.Utility;
 
 namespace VM.User
 {
@@ -19,9 +20,9 @@ namespace VM.User
     {
         private static readonly CodeManager _instance = new CodeManager();
         private AccessUser _loginUser = AccessUser.Administrator;
-        private string _adminCode = "";
-        private string _techCode = "";
-        private string _operatorCode = "";
+        private string _adminCode = ConfigurationHelper.GetConfig("AdminCode") ?? "";
+        private string _techCode = ConfigurationHelper.GetConfig("TechCode") ?? "";
+        private string _operatorCode = ConfigurationHelper.GetConfig("OperatorCode") ?? "";
 
         public Func<bool, AccessUser, bool> OnAccessEnableCallBack;
 
@@ -66,16 +67,19 @@ namespace VM.User
         public void SetAdminCode(string code)
         {
             _adminCode = code ?? "";
+            ConfigurationHelper.SaveConfig("AdminCode", _adminCode);
         }
 
         public void SetTechCode(string code)
         {
             _techCode = code ?? "";
+            ConfigurationHelper.SaveConfig("TechCode", _techCode);
         }
 
         public void SetOperatorCode(string code)
         {
             _operatorCode = code ?? "";
+            ConfigurationHelper.SaveConfig("OperatorCode", _operatorCode);
         }
     }
 

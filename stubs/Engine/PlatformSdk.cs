@@ -1,6 +1,7 @@
-// Stand-in for the vision engine's platform SDK: keeps its settings in memory and reports success.
+// Stand-in for the vision engine's platform SDK: auto-save and auto-load kept in the program's settings, the run policy in memory.
 using System;
 using VM.Server;
+using VM.Utility;
 
 namespace VM.PlatformSDKCS
 {
@@ -58,7 +59,7 @@ namespace VM.PlatformSDKCS
 
     public class SolutionManager
     {
-        private uint _autoSaveSolState;
+        private uint _autoSaveSolState = uint.Parse(ConfigurationHelper.GetConfig("EngineAutoSaveSolState") ?? "0");
         private ImvsSdkDefine.IMVS_PROCEDURE_RUN_POLICY _runPolicy;
 
         public virtual uint GetAutoSaveSolState()
@@ -69,6 +70,7 @@ namespace VM.PlatformSDKCS
         public virtual void SetAutoSaveSolState(uint state)
         {
             _autoSaveSolState = state;
+            ConfigurationHelper.SaveConfig("EngineAutoSaveSolState", state.ToString());
         }
 
         public virtual void StartGlobalScript()
@@ -150,6 +152,7 @@ namespace VM.PlatformSDKCS
             AutoLoadState.ExecuteStatus = info.nExecuteStatus;
             AutoLoadState.PassWord = FixLen(info.strPassWord, 32);
             AutoLoadState.SolutionPath = FixLen(info.strSolutionPath, 780);
+            AutoLoadState.Save();
         }
 
         // Copies into an array of the given size (zero-filled, cut when longer).

@@ -1,6 +1,7 @@
-// Stand-in for the vision engine's server and licence server: auto-load state kept in memory; the licence is always refused.
+// Stand-in for the vision engine's server and licence server: auto-load state kept in the program's settings; the licence is always refused.
 using System;
 using System.Runtime.InteropServices;
+using VM.Utility;
 
 namespace VM.Server.ImvsSdkDefine
 {
@@ -28,13 +29,22 @@ namespace VM.Server.ImvsSdkDefine
 
 namespace VM.Server
 {
-    // The one stored auto-load state, read through both SDK layers.
+    // The one stored auto-load state, read through both SDK layers. The engine's server keeps it
+    // across starts: here it is read from the program's settings at start and written by Save.
     internal static class AutoLoadState
     {
-        public static uint IfAutoLoad;
-        public static uint ExecuteStatus;
-        public static byte[] PassWord = new byte[32];
-        public static byte[] SolutionPath = new byte[780];
+        public static uint IfAutoLoad = uint.Parse(ConfigurationHelper.GetConfig("EngineAutoLoad") ?? "0");
+        public static uint ExecuteStatus = uint.Parse(ConfigurationHelper.GetConfig("EngineAutoLoadStatus") ?? "0");
+        public static byte[] PassWord = StringUtil.UTF8GetFixLenBytes(ConfigurationHelper.GetConfig("EngineAutoLoadPassword") ?? "", 32);
+        public static byte[] SolutionPath = StringUtil.UTF8GetFixLenBytes(ConfigurationHelper.GetConfig("EngineAutoLoadPath") ?? "", 780);
+
+        public static void Save()
+        {
+            ConfigurationHelper.SaveConfig("EngineAutoLoad", IfAutoLoad.ToString());
+            ConfigurationHelper.SaveConfig("EngineAutoLoadStatus", ExecuteStatus.ToString());
+            ConfigurationHelper.SaveConfig("EngineAutoLoadPassword", StringUtil.UTF8GetString(PassWord));
+            ConfigurationHelper.SaveConfig("EngineAutoLoadPath", StringUtil.UTF8GetString(SolutionPath));
+        }
     }
 
     public class ImvsSdkServerManager
