@@ -11,6 +11,8 @@ namespace Apps.ErrorCode
                     return "Licence not activated";
                 case 0xE0000706:
                     return "Licence expired";
+                case 0xE0000A01:
+                    return "Not allowed in the global script's run state";
                 default:
                     return "error code 0x" + code.ToString("X8");
             }

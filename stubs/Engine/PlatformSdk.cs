@@ -1,4 +1,5 @@
-// Stand-in for the vision engine's platform SDK: auto-save and auto-load kept in the program's settings, the run policy in memory.
+// Stand-in for the vision engine's platform SDK: auto-save and auto-load kept in the program's settings, the run policy
+// in memory, the global script's run state (a command it does not allow is refused and reported).
 using System;
 using VM.Server;
 using VM.Utility;
@@ -111,23 +112,44 @@ namespace VM.PlatformSDKCS
 
     public class GlobalModuleManager
     {
-        public bool IsGlobalScriptRunning { get; private set; }
+        // The engine's answer to a global-script command that its run state does not allow.
+        public const int ErrGlobalScriptState = unchecked((int)0xE0000A01);
 
+        private bool _continuousRun;
+
+        // Refused while the script runs continuously.
         public virtual int GlobalScriptStartRunOnce()
         {
-            return 0;
+            return _continuousRun ? Refuse() : 0;
         }
 
+        // Refused while the script runs continuously already.
         public virtual int GlobalScriptStartContinueRun()
         {
-            IsGlobalScriptRunning = true;
+            if (_continuousRun)
+            {
+                return Refuse();
+            }
+            _continuousRun = true;
             return 0;
         }
 
+        // Refused when the script does not run continuously.
         public virtual int GlobalScriptStopRun()
         {
-            IsGlobalScriptRunning = false;
+            if (!_continuousRun)
+            {
+                return Refuse();
+            }
+            _continuousRun = false;
             return 0;
+        }
+
+        // Reports the refusal as the engine reports a global-script error, and returns its code.
+        private static int Refuse()
+        {
+            VM.Core.VmSolution.ReportGlobalScript("{\"head\":{\"type\":\"report\",\"errorCode\":\"" + ErrGlobalScriptState + "\"}}");
+            return ErrGlobalScriptState;
         }
     }
 

@@ -70,6 +70,12 @@ namespace VM.Core
         public bool IsIgnoreGlobalModule { get; set; }
         public bool GloalScriptContinusRunEnable { get; set; }
 
+        // Raises OnGlobalSciptReportData with the engine's JSON report.
+        internal static void ReportGlobalScript(string report)
+        {
+            OnGlobalSciptReportData?.Invoke(Instance, new ObjectEventArgs { Param = report });
+        }
+
         public static void CreateSolution()
         {
             SetInstance(NewSolution());

@@ -1,4 +1,4 @@
-// Stand-in for the vendor's global script editor and its password check: plain windows.
+// Stand-in for the vendor's global script editor, its password check and the calibration guide: plain windows.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -27,6 +27,12 @@ namespace GlobalScriptUI
             Button run = new Button { Content = "Run", Width = 80, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 8, 0, 0) };
             run.Click += (s, e) => ExcuteEvent?.Invoke();
             panel.Children.Add(run);
+            // The program keeps one script window and shows it again: a close only hides it.
+            Closing += (s, e) =>
+            {
+                e.Cancel = true;
+                Hide();
+            };
         }
 
         public event Action ExcuteEvent;

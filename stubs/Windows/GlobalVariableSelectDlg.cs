@@ -8,12 +8,10 @@ namespace Apps.XmlUI.ParamTab
     public class GlobalVariableSelectDlg : Window
     {
         private readonly TextBlock _info;
-        private readonly bool _flag;
         private string[] _type;
 
         public GlobalVariableSelectDlg(bool flag)
         {
-            _flag = flag;
             StackPanel panel = PlainDialog.Build(this, "Select global variable", "", false, out _info);
             TextBox name = new TextBox();
             panel.Children.Add(name);
@@ -35,7 +33,7 @@ namespace Apps.XmlUI.ParamTab
             set
             {
                 _type = value;
-                _info.Text = "Name of a global variable of type " + string.Join(", ", value) + " (flag " + _flag + "):";
+                _info.Text = "Name of a global variable of type " + string.Join(", ", value) + ":";
             }
         }
 

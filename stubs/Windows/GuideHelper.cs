@@ -19,11 +19,11 @@ namespace VisionMasterMain.Global
             path = dlg.ShowDialog() == true ? dlg.FileName : "";
         }
 
-        // Opens the help file, or the documents folder when isHelp is false.
+        // Opens the help page, or the documents folder when isHelp is false.
         public static void GetHelp(bool isHelp = true)
         {
             string doc = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Doc");
-            string target = isHelp ? Path.Combine(doc, "Help.chm") : doc;
+            string target = isHelp ? Path.Combine(doc, "Help.html") : doc;
             try
             {
                 Process.Start(target);

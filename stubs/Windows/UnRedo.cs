@@ -1,8 +1,12 @@
-// Stand-in for the vendor's undo/redo service: keeps the recorded operations in two stacks and lists them.
+// Stand-in for the vendor's undo/redo service: an operation records the solution's modules, Undo and Redo put
+// recorded modules back; its list view shows the operations by type.
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using VM.Core;
 
 namespace VM.UnRedo
 {
@@ -15,7 +19,8 @@ namespace VM.UnRedo
 
         public OperationType Type { get; set; }
 
-        public string Text { get; set; }
+        // The solution's modules before the operation (on the undo stack) or before its undo (on the redo stack).
+        internal List<VmModule> Modules { get; set; }
     }
 
     public class UnRedoHelp
@@ -29,15 +34,17 @@ namespace VM.UnRedo
 
         public ObservableCollection<UnRedoUserOperation> RedoOperations { get; } = new ObservableCollection<UnRedoUserOperation>();
 
+        // Records the solution's modules as they are before the operation; a new operation ends what could be redone.
         public void AddOperation(UnRedoUserOperation.OperationType type, string text)
         {
-            UndoOperations.Add(new UnRedoUserOperation { Type = type, Text = text });
+            UndoOperations.Add(new UnRedoUserOperation { Type = type, Modules = VmSolution.Instance.Modules.ToList() });
+            RedoOperations.Clear();
         }
 
-        // Drops the last recorded operation when it has no text.
+        // Drops the last recorded operation when the solution's modules have not changed since.
         public void DeleteEmptyOperation()
         {
-            if (UndoOperations.Count > 0 && string.IsNullOrEmpty(UndoOperations[UndoOperations.Count - 1].Text))
+            if (UndoOperations.Count > 0 && UndoOperations[UndoOperations.Count - 1].Modules.SequenceEqual(VmSolution.Instance.Modules))
             {
                 UndoOperations.RemoveAt(UndoOperations.Count - 1);
             }
@@ -53,6 +60,7 @@ namespace VM.UnRedo
             dispatcher.Invoke(new Action(() => Move(RedoOperations, UndoOperations)));
         }
 
+        // Puts the modules of the top operation back and keeps the current ones in the other stack.
         private static void Move(ObservableCollection<UnRedoUserOperation> from, ObservableCollection<UnRedoUserOperation> to)
         {
             if (from.Count == 0)
@@ -61,7 +69,10 @@ namespace VM.UnRedo
             }
             UnRedoUserOperation op = from[from.Count - 1];
             from.RemoveAt(from.Count - 1);
-            to.Add(op);
+            List<VmModule> modules = VmSolution.Instance.Modules;
+            to.Add(new UnRedoUserOperation { Type = op.Type, Modules = modules.ToList() });
+            modules.Clear();
+            modules.AddRange(op.Modules);
         }
     }
 
@@ -71,9 +82,9 @@ namespace VM.UnRedo
         {
             StackPanel panel = new StackPanel();
             panel.Children.Add(new TextBlock { Text = "Undo" });
-            panel.Children.Add(new ListBox { ItemsSource = UnRedoHelp.Instance.UndoOperations, DisplayMemberPath = nameof(UnRedoUserOperation.Text), Height = 160 });
+            panel.Children.Add(new ListBox { ItemsSource = UnRedoHelp.Instance.UndoOperations, DisplayMemberPath = nameof(UnRedoUserOperation.Type), Height = 160 });
             panel.Children.Add(new TextBlock { Text = "Redo" });
-            panel.Children.Add(new ListBox { ItemsSource = UnRedoHelp.Instance.RedoOperations, DisplayMemberPath = nameof(UnRedoUserOperation.Text), Height = 160 });
+            panel.Children.Add(new ListBox { ItemsSource = UnRedoHelp.Instance.RedoOperations, DisplayMemberPath = nameof(UnRedoUserOperation.Type), Height = 160 });
             Content = panel;
         }
     }
