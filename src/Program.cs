@@ -42,7 +42,6 @@ namespace VisionMaster
         [STAThread]
         public static void Main(string[] args)
         {
-            CommandLineArgs = Environment.GetCommandLineArgs();
             App app = new App(CommandLineArgs);
             // App.OnStartup runs first, at a higher dispatcher priority, so the main window is up
             // when the solution from the command line is opened.

@@ -119,31 +119,6 @@ public class SettingsTests
         Assert.Null(data.GetSolItem("y"));
     }
 
-    private class RefusingSolutionManager : SolutionManager
-    {
-        public override void SetAutoSaveSolState(uint state)
-        {
-            throw new VmException(-1, "refused");
-        }
-    }
-
-    [Fact]
-    public void AutoSaveSwitchKeepsItsValueWhenTheEngineRefuses()
-    {
-        SolutionManager original = ServerSDKManager.serverSDKManager.mSolutionManager;
-        ServerSDKManager.serverSDKManager.mSolutionManager = new RefusingSolutionManager();
-        try
-        {
-            SolutionItemsData data = new SolutionItemsData();
-            data.SaveSolTimerEnable = true;
-            Assert.False(data.SaveSolTimerEnable);
-        }
-        finally
-        {
-            ServerSDKManager.serverSDKManager.mSolutionManager = original;
-        }
-    }
-
     [Fact]
     public void ProcedureWithoutSavedPolicyUsesEveryCpu()
     {

@@ -34,10 +34,6 @@ namespace VisionMaster.Project
 
         private readonly List<RecentSolution> _recentlySolutions;
 
-        static ProjectManager()
-        {
-        }
-
         // Internal so that tests can make a fresh instance that reads the setting again.
         internal ProjectManager()
         {

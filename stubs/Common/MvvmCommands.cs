@@ -5,10 +5,6 @@ namespace Mvvm.Commands
 {
     public class DelegateCommand : VM.Utility.DelegateCommand
     {
-        public DelegateCommand()
-        {
-        }
-
         public DelegateCommand(Action action) : base(action)
         {
         }

@@ -63,27 +63,27 @@ namespace VM.PlatformSDKCS
         private uint _autoSaveSolState = uint.Parse(ConfigurationHelper.GetConfig("EngineAutoSaveSolState") ?? "0");
         private ImvsSdkDefine.IMVS_PROCEDURE_RUN_POLICY _runPolicy;
 
-        public virtual uint GetAutoSaveSolState()
+        public uint GetAutoSaveSolState()
         {
             return _autoSaveSolState;
         }
 
-        public virtual void SetAutoSaveSolState(uint state)
+        public void SetAutoSaveSolState(uint state)
         {
             _autoSaveSolState = state;
             ConfigurationHelper.SaveConfig("EngineAutoSaveSolState", state.ToString());
         }
 
-        public virtual void StartGlobalScript()
+        public void StartGlobalScript()
         {
         }
 
-        public virtual ImvsSdkDefine.IMVS_PROCEDURE_RUN_POLICY GetRunPolicy()
+        public ImvsSdkDefine.IMVS_PROCEDURE_RUN_POLICY GetRunPolicy()
         {
             return CopyPolicy(_runPolicy);
         }
 
-        public virtual void SetRunPolicy(ImvsSdkDefine.IMVS_PROCEDURE_RUN_POLICY policy)
+        public void SetRunPolicy(ImvsSdkDefine.IMVS_PROCEDURE_RUN_POLICY policy)
         {
             _runPolicy = CopyPolicy(policy);
         }
@@ -105,7 +105,7 @@ namespace VM.PlatformSDKCS
 
     public class ModuleManager
     {
-        public virtual void EnableCallBackModuResult(uint timeOut)
+        public void EnableCallBackModuResult(uint timeOut)
         {
         }
     }
@@ -118,13 +118,13 @@ namespace VM.PlatformSDKCS
         private bool _continuousRun;
 
         // Refused while the script runs continuously.
-        public virtual int GlobalScriptStartRunOnce()
+        public int GlobalScriptStartRunOnce()
         {
             return _continuousRun ? Refuse() : 0;
         }
 
         // Refused while the script runs continuously already.
-        public virtual int GlobalScriptStartContinueRun()
+        public int GlobalScriptStartContinueRun()
         {
             if (_continuousRun)
             {
@@ -135,7 +135,7 @@ namespace VM.PlatformSDKCS
         }
 
         // Refused when the script does not run continuously.
-        public virtual int GlobalScriptStopRun()
+        public int GlobalScriptStopRun()
         {
             if (!_continuousRun)
             {
@@ -155,7 +155,7 @@ namespace VM.PlatformSDKCS
 
     public class VmInterfaceManager
     {
-        public virtual ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO? GetAutoLoadSolution()
+        public ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO? GetAutoLoadSolution()
         {
             VM.Server.ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO stored = new VM.Server.ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO();
             ImvsSdkServerManager.ServerManager.IMVS_GetAutoLoadSolution(ref stored);
@@ -168,7 +168,7 @@ namespace VM.PlatformSDKCS
             };
         }
 
-        public virtual void SetAutoLoadSolution(ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO info)
+        public void SetAutoLoadSolution(ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO info)
         {
             AutoLoadState.IfAutoLoad = info.nIfAutoLoad;
             AutoLoadState.ExecuteStatus = info.nExecuteStatus;

@@ -21,9 +21,7 @@ namespace VM.Server.ImvsSdkDefine
     [StructLayout(LayoutKind.Sequential)]
     public struct AUTH_LOCALHOST_LICENSE_TIME
     {
-        public int nLicenseType;
         public int nAvailableDay;
-        public int nTotalDay;
     }
 }
 

@@ -32,7 +32,6 @@ namespace VM.Core
     {
         public bool IsEnabled { get; set; } = true;
         public bool IsRunning { get; internal set; }
-        public int RunCount { get; internal set; }
 
         // Lets the user pick a procedure file and adds it to the current solution; "" when cancelled.
         public static string AsynImportFile(object arg1, object arg2, object arg3, bool ignoreGlobal, string startDir, int arg6, bool arg7)
@@ -155,7 +154,6 @@ namespace VM.Core
             foreach (VmProcedure procedure in EnabledProcedures())
             {
                 procedure.IsRunning = true;
-                procedure.RunCount++;
                 procedure.IsRunning = false;
             }
         }
@@ -211,7 +209,6 @@ namespace VM.Core
                 foreach (VmProcedure procedure in EnabledProcedures())
                 {
                     procedure.IsRunning = true;
-                    procedure.RunCount++;
                 }
                 Thread.Sleep(100);
             }

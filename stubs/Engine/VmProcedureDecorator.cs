@@ -7,8 +7,7 @@ namespace VMControls.WPF.DataForUI
     public enum StatusBarSymbol
     {
         Red,
-        Green,
-        Yellow
+        Green
     }
 
     public class VmProcedureDecorator : IDecorate
