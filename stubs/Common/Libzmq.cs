@@ -113,16 +113,23 @@ namespace Dorderix.Util
             return size;
         }
 
-        // Sends the message's bytes in the system default code page and a zero byte, len bytes in all.
+        // Sends the message's bytes in the system default code page and a zero byte, len bytes in all;
+        // -1 on a socket that is closed, and a close waits for the send.
         public static int zmq_send(IntPtr socket, string msg, uint len, int flags)
         {
             byte[] bytes = Encoding.Default.GetBytes(msg);
             byte[] buffer = new byte[Math.Max(len, bytes.Length + 1)];
             Array.Copy(bytes, buffer, bytes.Length);
-            return Native.zmq_send(socket, buffer, (UIntPtr)len, flags);
+            OpenSocket entry = Find(socket);
+            if (entry == null)
+                return -1;
+            lock (entry)
+            {
+                return entry.Closed ? -1 : Native.zmq_send(socket, buffer, (UIntPtr)len, flags);
+            }
         }
 
-        // Waits for a receive in progress on the socket, then closes it; -1 when it is not open.
+        // Waits for a receive or send in progress on the socket, then closes it; -1 when it is not open.
         public static int zmq_close(IntPtr socket)
         {
             OpenSocket entry = Remove(socket);
