@@ -92,13 +92,7 @@ namespace Dorderix.Util
         // -1 at once on a socket that is closed; a close waits for a receive in progress.
         public static int zmq_recv(IntPtr socket, IntPtr buffer, int len, int flags)
         {
-            OpenSocket entry = Find(socket);
-            if (entry == null)
-                return -1;
-            lock (entry)
-            {
-                return entry.Closed ? -1 : Receive(socket, buffer, len, flags);
-            }
+            return Guarded(socket, entry => Receive(socket, buffer, len, flags));
         }
 
         // Under Mono the runtime's own signals can break a waiting receive (EINTR); it is started again.
@@ -120,16 +114,11 @@ namespace Dorderix.Util
             byte[] bytes = Encoding.Default.GetBytes(msg);
             byte[] buffer = new byte[Math.Max(len, bytes.Length + 1)];
             Array.Copy(bytes, buffer, bytes.Length);
-            OpenSocket entry = Find(socket);
-            if (entry == null)
-                return -1;
-            lock (entry)
-            {
-                return entry.Closed ? -1 : Native.zmq_send(socket, buffer, (UIntPtr)len, flags);
-            }
+            return Guarded(socket, entry => Native.zmq_send(socket, buffer, (UIntPtr)len, flags));
         }
 
-        // Waits for a receive or send in progress on the socket, then closes it; -1 when it is not open.
+        // Waits for a receive or send in progress on the socket, then closes it, with the context and
+        // buffer it owns (a Lorvotec socket's); -1 when it is not open.
         public static int zmq_close(IntPtr socket)
         {
             OpenSocket entry = Remove(socket);
@@ -138,7 +127,12 @@ namespace Dorderix.Util
             lock (entry)
             {
                 entry.Closed = true;
-                return Native.zmq_close(socket);
+                int ret = Native.zmq_close(socket);
+                if (entry.Context != IntPtr.Zero)
+                    Native.zmq_ctx_term(entry.Context);
+                if (entry.Buffer != IntPtr.Zero)
+                    Marshal.FreeHGlobal(entry.Buffer);
+                return ret;
             }
         }
 
@@ -177,6 +171,18 @@ namespace Dorderix.Util
                 OpenSocket entry;
                 _sockets.TryGetValue(socket, out entry);
                 return entry;
+            }
+        }
+
+        // Runs the call under the socket's lock; -1 when the socket is not open.
+        private static int Guarded(IntPtr socket, Func<OpenSocket, int> call)
+        {
+            OpenSocket entry = Find(socket);
+            if (entry == null)
+                return -1;
+            lock (entry)
+            {
+                return entry.Closed ? -1 : call(entry);
             }
         }
 
@@ -227,20 +233,17 @@ namespace Dorderix.Util
         // Receives one message into the socket's own buffer; 0 when one came, -1 otherwise.
         public static int LorvotecReceive(IntPtr socket, ref IntPtr buffer, ref int bytes)
         {
-            OpenSocket entry = Find(socket);
-            if (entry == null)
-                return -1;
-            lock (entry)
+            IntPtr received = IntPtr.Zero;
+            int size = Guarded(socket, entry =>
             {
-                if (entry.Closed)
-                    return -1;
-                int size = Receive(socket, entry.Buffer, LorvotecBufferSize, 0);
-                if (size < 0)
-                    return -1;
-                buffer = entry.Buffer;
-                bytes = Math.Min(size, LorvotecBufferSize);
-                return 0;
-            }
+                received = entry.Buffer;
+                return Receive(socket, received, LorvotecBufferSize, 0);
+            });
+            if (size < 0)
+                return -1;
+            buffer = received;
+            bytes = Math.Min(size, LorvotecBufferSize);
+            return 0;
         }
 
         public static int LorvotecSend(IntPtr socket, string msg, int flags)
@@ -252,17 +255,7 @@ namespace Dorderix.Util
         // Closes the socket and its context and frees its buffer; waits for a receive in progress.
         public static int LorvotecClose(IntPtr socket)
         {
-            OpenSocket entry = Remove(socket);
-            if (entry == null)
-                return -1;
-            lock (entry)
-            {
-                entry.Closed = true;
-                int ret = Native.zmq_close(socket);
-                Native.zmq_ctx_term(entry.Context);
-                Marshal.FreeHGlobal(entry.Buffer);
-                return ret;
-            }
+            return zmq_close(socket);
         }
     }
 }
