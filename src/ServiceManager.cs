@@ -38,7 +38,11 @@ namespace VisionMaster
             string serviceKeyName = @"SYSTEM\CurrentControlSet\Services\" + serviceName;
 
             // When the service key does not exist, path stays null and the method returns false.
-            string path = Registry.LocalMachine.OpenSubKey(serviceKeyName)?.GetValue("ImagePath").ToString();
+            // The quote that starts a quoted ImagePath is dropped; what follows its closing quote is
+            // cut off with the file name below.
+            string path;
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(serviceKeyName))
+                path = key?.GetValue("ImagePath").ToString().Trim('"');
             // Keeps only the folder part of ImagePath, so it can be compared with currentDir.
             path = path?.Substring(0, path.LastIndexOf('\\'));
             //查询已安装的服务的存储位置
@@ -152,6 +156,10 @@ namespace VisionMaster
             catch (Exception ex)
             {
                 Apps.Log.LogHelper.Error("ex.Message :" + ex.StackTrace);
+            }
+            finally
+            {
+                process?.Dispose();
             }
         }
     }

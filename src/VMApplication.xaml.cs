@@ -293,7 +293,7 @@ namespace VisionMaster
             }
             else
             {
-                HikMessageBox.Show("Lang_PrgmErr", e.Exception.Message, MessageIcons.Error, true);
+                HikMessageBox.Show(AppLocalizationService.GetLang("Lang_PrgmErr"), e.Exception.Message, MessageIcons.Error, true);
             }
             RecordErrorInfo(e.Exception);
             // Marks the exception handled so that the dispatcher keeps running after the dialog.

@@ -13,6 +13,9 @@ namespace VisionMaster
     public class ZmqCommand : BaseZmqCommand
     {
         bool _dispose;
+        // Held while the socket is used and while it is closed, so that a Dispose on another
+        // thread waits for a receive or send in progress.
+        readonly object _socketLock = new object();
         private IntPtr context = IntPtr.Zero;
         internal const int CMD_STARTPLATFORM = 0x0ABC0000;
         internal const int CMD_CLOSEPLATFORM = 0x0ABC0001;
@@ -95,8 +98,10 @@ namespace VisionMaster
                 // returns.
                 IntPtr bufferPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(1024);
                 // The receive call returns -1 when the 500 ms timeout passes with no message, so
-                // the loop wakes regularly to check _dispose.
-                int size = Libzmq.zmq_recv(socket, bufferPtr, 1024, 0);
+                // the loop wakes regularly to check _dispose; once disposed it does not touch the socket.
+                int size;
+                lock (_socketLock)
+                    size = _dispose ? -1 : Libzmq.zmq_recv(socket, bufferPtr, 1024, 0);
                 ZmqResult result = new ZmqResult();
                 if (size > 0)
                 {
@@ -128,7 +133,8 @@ namespace VisionMaster
         {
             // The length counts the message's bytes in the system default code page, plus one for
             // a terminating byte.
-            Libzmq.zmq_send(socket, msg, (uint)Encoding.Default.GetBytes(msg).Length + 1, 0);
+            lock (_socketLock)
+                if (!_dispose) Libzmq.zmq_send(socket, msg, (uint)Encoding.Default.GetBytes(msg).Length + 1, 0);
         }
 
         void Dispose(bool dispose)
@@ -137,8 +143,9 @@ namespace VisionMaster
             // finalizer path only sets the flag and leaves the native handles open.
             if (_dispose) return; _dispose = true; if (dispose)
             {
-                // The socket is closed before the context is shut down.
-                Libzmq.zmq_close(socket); Libzmq.zmq_ctx_shutdown(context);
+                // The socket is closed, once a receive or send in progress has ended, before the
+                // context is shut down and terminated.
+                lock (_socketLock) { Libzmq.zmq_close(socket); Libzmq.zmq_ctx_shutdown(context); Libzmq.zmq_ctx_term(context); }
                 VM.Utility.ReleaseHelper.RemoveEvents(this); //释放事件
             }
         }
@@ -151,6 +158,8 @@ namespace VisionMaster
     public class LorvotecMQCommand : BaseZmqCommand
     {
         bool _dispose;
+        // Held while the socket and its buffer are used and while it is closed.
+        readonly object _socketLock = new object();
         readonly System.Threading.CancellationTokenSource _tokenSource = new System.Threading.CancellationTokenSource();
         IntPtr receiveBufferPtr = IntPtr.Zero;
         /// <summary>
@@ -192,19 +201,22 @@ namespace VisionMaster
             while (!_dispose)
             {
                 int bytesReceived = 0;
-                int nRet = Libzmq.LorvotecReceive(socket, ref receiveBufferPtr, ref bytesReceived);
                 ZmqResult result = new ZmqResult();
-                // Data is copied only when the call succeeds and reports bytes. The copy has no
-                // size cap.
-                if (bytesReceived > 0 && nRet == 0)
+                lock (_socketLock)
                 {
-                    //数据获取
-                    byte[] recvData = new byte[bytesReceived];
-                    System.Runtime.InteropServices.Marshal.Copy(receiveBufferPtr, recvData, 0, bytesReceived);
-                    result.Ok = true;
-                    string recvStrData = StringUtil.UTF8GetString(recvData);
-                    if (recvStrData != null)
-                        result.Command = recvStrData.Split('*');
+                    int nRet = _dispose ? -1 : Libzmq.LorvotecReceive(socket, ref receiveBufferPtr, ref bytesReceived);
+                    // Data is copied only when the call succeeds and reports bytes. The copy has no
+                    // size cap.
+                    if (bytesReceived > 0 && nRet == 0)
+                    {
+                        //数据获取
+                        byte[] recvData = new byte[bytesReceived];
+                        System.Runtime.InteropServices.Marshal.Copy(receiveBufferPtr, recvData, 0, bytesReceived);
+                        result.Ok = true;
+                        string recvStrData = StringUtil.UTF8GetString(recvData);
+                        if (recvStrData != null)
+                            result.Command = recvStrData.Split('*');
+                    }
                 }
 
                 if (this.OnZmqReceived != null)
@@ -223,7 +235,8 @@ namespace VisionMaster
 
         public override void SendMessage(string msg)
         {
-            Libzmq.LorvotecSend(socket, msg, 0);
+            lock (_socketLock)
+                if (!_dispose) Libzmq.LorvotecSend(socket, msg, 0);
         }
 
         ~LorvotecMQCommand() { Dispose(false); }
@@ -233,8 +246,8 @@ namespace VisionMaster
             if (_dispose) return; _dispose = true; if (dispose)
             {
                 // No context is created for this type, so closing the socket is the only native
-                // release.
-                Libzmq.LorvotecClose(socket);
+                // release; it waits for a receive or send in progress.
+                lock (_socketLock) Libzmq.LorvotecClose(socket);
                 VM.Utility.ReleaseHelper.RemoveEvents(this); //释放事件
             }
         }

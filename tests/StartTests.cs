@@ -1,3 +1,5 @@
+using System.IO;
+using Microsoft.Win32;
 using VisionMaster;
 using VM.PlatformSDKCS;
 using Xunit;
@@ -32,6 +34,22 @@ public class StartTests
         finally
         {
             Program.CommandLineArgs = saved;
+        }
+    }
+
+    [Fact]
+    public void ServiceInstalledWithAQuotedPathIsFoundInTheStartFolder()
+    {
+        string key = @"SYSTEM\CurrentControlSet\Services\QuotedPathService";
+        try
+        {
+            using (RegistryKey service = Registry.LocalMachine.CreateSubKey(key))
+                service.SetValue("ImagePath", "\"" + Directory.GetCurrentDirectory() + @"\Server\EngineServer.exe"" -service");
+            Assert.True(ServiceManager.CheckServiceDirectory("QuotedPathService"));
+        }
+        finally
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(key, false);
         }
     }
 }

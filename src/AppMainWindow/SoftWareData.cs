@@ -428,7 +428,10 @@ namespace VisionMaster.AppMainWindow
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Apps.Log.LogHelper.Error("SetAutoLaunchAccess: " + ex.Message);
+            }
         }
 
 
@@ -533,7 +536,10 @@ namespace VisionMaster.AppMainWindow
                     IRegisteredTask regTask = folder1.RegisterTaskDefinition(AUTOSTARTTASK, task,
                                             (int)_TASK_CREATION.TASK_CREATE, null, null, _TASK_LOGON_TYPE.TASK_LOGON_INTERACTIVE_TOKEN, "");
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    HikMessageBox.Show(ex.Message, MessageIcons.Error);
+                }
             }
         }
     }

@@ -297,8 +297,8 @@ namespace VisionMaster.AppMainWindow
         /// <summary>
         /// The named method must be public, take no parameters and be declared on this runtime
         /// type. GetMethod with one name also throws on overloads. Every failure, including a null
-        /// or unknown name, is caught and ignored, so a bad name in the menu data does nothing at
-        /// all.
+        /// or unknown name or an exception from the method, is caught and logged, so a bad name in
+        /// the menu data does nothing else.
         /// </summary>
         protected void ExcuteMethodByName(string methodName)
         {
@@ -310,6 +310,7 @@ namespace VisionMaster.AppMainWindow
             }
             catch (Exception ex)
             {
+                LogHelper.Error("ExcuteMethodByName " + methodName + ": " + (ex.InnerException ?? ex).Message);
             }
         }
 
@@ -357,12 +358,16 @@ namespace VisionMaster.AppMainWindow
 
                     }
 
-                    FrontendUI.WPF.FrontendWindowInstanceHelper.Init();
-
-                    if (FrontendWindowInstanceHelper.GetFrontendWindow() is { Visibility: Visibility.Visible })
+                    // The front-end window belongs to the UI thread, so it is asked and reloaded there.
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
-                        FrontendWindowInstanceHelper.GetFrontendWindow().ReLoad();
-                    }
+                        FrontendUI.WPF.FrontendWindowInstanceHelper.Init();
+
+                        if (FrontendWindowInstanceHelper.GetFrontendWindow() is { Visibility: Visibility.Visible })
+                        {
+                            FrontendWindowInstanceHelper.GetFrontendWindow().ReLoad();
+                        }
+                    });
                     // 现场全局 类处理
                     ResetResource();
                     ProjectManager.GetInstance().CreateNewSolution();

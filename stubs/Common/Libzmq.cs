@@ -57,7 +57,7 @@ namespace Dorderix.Util
 
         public static IntPtr zmq_socket(IntPtr context, int type)
         {
-            return Register(Native.zmq_socket(context, type), new OpenSocket());
+            return Native.zmq_socket(context, type);
         }
 
         public static int zmq_setsockopt(IntPtr socket, int option, ref int value, int size)
@@ -89,10 +89,9 @@ namespace Dorderix.Util
             return Native.zmq_connect(socket, endpoint);
         }
 
-        // -1 at once on a socket that is closed; a close waits for a receive in progress.
         public static int zmq_recv(IntPtr socket, IntPtr buffer, int len, int flags)
         {
-            return Guarded(socket, entry => Receive(socket, buffer, len, flags));
+            return Receive(socket, buffer, len, flags);
         }
 
         // Under Mono the runtime's own signals can break a waiting receive (EINTR); it is started again.
@@ -107,33 +106,26 @@ namespace Dorderix.Util
             return size;
         }
 
-        // Sends the message's bytes in the system default code page and a zero byte, len bytes in all;
-        // -1 on a socket that is closed, and a close waits for the send.
+        // Sends the message's bytes in the system default code page and a zero byte, len bytes in all.
         public static int zmq_send(IntPtr socket, string msg, uint len, int flags)
         {
             byte[] bytes = Encoding.Default.GetBytes(msg);
             byte[] buffer = new byte[Math.Max(len, bytes.Length + 1)];
             Array.Copy(bytes, buffer, bytes.Length);
-            return Guarded(socket, entry => Native.zmq_send(socket, buffer, (UIntPtr)len, flags));
+            return Native.zmq_send(socket, buffer, (UIntPtr)len, flags);
         }
 
-        // Waits for a receive or send in progress on the socket, then closes it, with the context and
-        // buffer it owns (a Lorvotec socket's); -1 when it is not open.
+        // Closes the socket, with the context and buffer it owns (a Lorvotec socket's).
         public static int zmq_close(IntPtr socket)
         {
             OpenSocket entry = Remove(socket);
-            if (entry == null)
-                return -1;
-            lock (entry)
+            int ret = Native.zmq_close(socket);
+            if (entry != null)
             {
-                entry.Closed = true;
-                int ret = Native.zmq_close(socket);
-                if (entry.Context != IntPtr.Zero)
-                    Native.zmq_ctx_term(entry.Context);
-                if (entry.Buffer != IntPtr.Zero)
-                    Marshal.FreeHGlobal(entry.Buffer);
-                return ret;
+                Native.zmq_ctx_term(entry.Context);
+                Marshal.FreeHGlobal(entry.Buffer);
             }
+            return ret;
         }
 
         public static int zmq_ctx_shutdown(IntPtr context)
@@ -141,13 +133,16 @@ namespace Dorderix.Util
             return Native.zmq_ctx_shutdown(context);
         }
 
-        // What the wrapper keeps for an open socket. Its lock is held while a receive waits, so
-        // that a close on another thread waits for it instead of closing under libzmq's feet.
+        public static int zmq_ctx_term(IntPtr context)
+        {
+            return Native.zmq_ctx_term(context);
+        }
+
+        // What the wrapper keeps for an open Lorvotec socket.
         private class OpenSocket
         {
             public IntPtr Context;
             public IntPtr Buffer;
-            public bool Closed;
         }
 
         private static readonly Dictionary<IntPtr, OpenSocket> _sockets = new Dictionary<IntPtr, OpenSocket>();
@@ -171,18 +166,6 @@ namespace Dorderix.Util
                 OpenSocket entry;
                 _sockets.TryGetValue(socket, out entry);
                 return entry;
-            }
-        }
-
-        // Runs the call under the socket's lock; -1 when the socket is not open.
-        private static int Guarded(IntPtr socket, Func<OpenSocket, int> call)
-        {
-            OpenSocket entry = Find(socket);
-            if (entry == null)
-                return -1;
-            lock (entry)
-            {
-                return entry.Closed ? -1 : call(entry);
             }
         }
 
@@ -233,15 +216,13 @@ namespace Dorderix.Util
         // Receives one message into the socket's own buffer; 0 when one came, -1 otherwise.
         public static int LorvotecReceive(IntPtr socket, ref IntPtr buffer, ref int bytes)
         {
-            IntPtr received = IntPtr.Zero;
-            int size = Guarded(socket, entry =>
-            {
-                received = entry.Buffer;
-                return Receive(socket, received, LorvotecBufferSize, 0);
-            });
+            OpenSocket entry = Find(socket);
+            if (entry == null)
+                return -1;
+            int size = Receive(socket, entry.Buffer, LorvotecBufferSize, 0);
             if (size < 0)
                 return -1;
-            buffer = received;
+            buffer = entry.Buffer;
             bytes = Math.Min(size, LorvotecBufferSize);
             return 0;
         }
@@ -252,7 +233,7 @@ namespace Dorderix.Util
             return Native.zmq_send(socket, bytes, (UIntPtr)bytes.Length, flags);
         }
 
-        // Closes the socket and its context and frees its buffer; waits for a receive in progress.
+        // Closes the socket and its context and frees its buffer.
         public static int LorvotecClose(IntPtr socket)
         {
             return zmq_close(socket);

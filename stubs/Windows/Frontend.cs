@@ -72,12 +72,6 @@ namespace FrontendUI.WPF
 
         internal bool IsClosed { get; private set; }
 
-        // Answered through the window's own Dispatcher, so that any thread may ask.
-        public new Visibility Visibility
-        {
-            get { return Dispatcher.Invoke(() => base.Visibility); }
-        }
-
         public DisplayModeEnum DisplayMode
         {
             get { return _displayMode; }
@@ -90,14 +84,9 @@ namespace FrontendUI.WPF
             set { _solution = value; ReLoad(); }
         }
 
-        // Shows the current mode and solution and the tool table again; from any thread.
+        // Shows the current mode and solution and the tool table again.
         public void ReLoad()
         {
-            if (!Dispatcher.CheckAccess())
-            {
-                Dispatcher.Invoke(new Action(ReLoad));
-                return;
-            }
             _info.Text = "Front end of the solution, mode " + _displayMode
                 + "\nSolution: " + (_solution == null ? "none" : _solution.SolutionPath);
             ShowTools();
