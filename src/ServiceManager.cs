@@ -63,13 +63,13 @@ namespace VisionMaster
         /// <returns>true为在运行中</returns>
         public static bool ServiceIsRunning(string serviceName)
         {
-            ServiceController DemoService = null;
+            ServiceController service = null;
             try
             {
-                DemoService = new ServiceController(serviceName);
+                service = new ServiceController(serviceName);
                 //判断服务是否是运行状态
-                if (DemoService.Status != ServiceControllerStatus.Running &&
-                   DemoService.Status != ServiceControllerStatus.StartPending)
+                if (service.Status != ServiceControllerStatus.Running &&
+                   service.Status != ServiceControllerStatus.StartPending)
                 {
                     return false;
                 }
@@ -81,7 +81,7 @@ namespace VisionMaster
             }
             finally
             {
-                DemoService?.Close();
+                service?.Close();
             }
 
             return true;
@@ -92,10 +92,10 @@ namespace VisionMaster
         {
             string batchPath = System.IO.Directory.GetCurrentDirectory();
             batchPath += "\\Server\\ServerInstall.bat";
-            string batchPWorkingath = System.IO.Directory.GetCurrentDirectory() + "\\Server";
+            string batchWorkingPath = System.IO.Directory.GetCurrentDirectory() + "\\Server";
             // Blocks until the batch file exits. Its failures are only logged, so this method
             // returns true either way.
-            ExcuteBat(batchPath, batchPWorkingath);
+            ExcuteBat(batchPath, batchWorkingPath);
             return true;
         }
 
@@ -106,17 +106,17 @@ namespace VisionMaster
         public static bool StartService(string serviceName)
         {
             bool result = true;
-            ServiceController DemoService = null;
+            ServiceController service = null;
             try
             {
-                DemoService = new ServiceController(serviceName);
+                service = new ServiceController(serviceName);
                 //判断服务是否是运行状态
-                if (DemoService.Status != ServiceControllerStatus.Running &&
-                   DemoService.Status != ServiceControllerStatus.StartPending)
+                if (service.Status != ServiceControllerStatus.Running &&
+                   service.Status != ServiceControllerStatus.StartPending)
                 {
                     // Start only requests the start and returns before the service reaches
                     // Running.
-                    DemoService.Start();
+                    service.Start();
                 }        
             }
             catch (Exception ex )
@@ -126,7 +126,7 @@ namespace VisionMaster
             }
             finally
             {
-                DemoService?.Close();
+                service?.Close();
             }
 
             return result;

@@ -48,9 +48,9 @@ namespace VisionMaster.AppMainWindow
             {
                 // The policy is a struct, so change a copy and assign it back; that assignment is
                 // what raises change notification and marks the run configuration as changed.
-                var _ProcRunPolicy = ProcRunPolicy.Value;
-                _ProcRunPolicy.nThreadNum = (int)value;
-                ProcRunPolicy = _ProcRunPolicy;
+                var policy = ProcRunPolicy.Value;
+                policy.nThreadNum = (int)value;
+                ProcRunPolicy = policy;
             }
         }
 

@@ -333,10 +333,10 @@ namespace VisionMaster.AppMainWindow
             this.IsFronted = Convert.ToBoolean(ConfigurationHelper.GetConfig("FrontendFirst"));
             this.IsMaximizedWhenFrontendIndependently = bool.Parse(ConfigurationHelper.GetConfig("IsMaximizedWhenFrontendIndependently"));           
 
-            string tmpAcess = ConfigurationHelper.GetConfig("AutoLaunchAccess");
-            if (!string.IsNullOrEmpty(tmpAcess))
+            string autoLaunchAccess = ConfigurationHelper.GetConfig("AutoLaunchAccess");
+            if (!string.IsNullOrEmpty(autoLaunchAccess))
             {
-                this.SelectedAccessValue = AppLocalizationService.GetLang(accessMap.FirstOrDefault(q => q.Value == tmpAcess).Key);
+                this.SelectedAccessValue = AppLocalizationService.GetLang(accessMap.FirstOrDefault(q => q.Value == autoLaunchAccess).Key);
             }
 
             this.GetAutoLoadSolState();
@@ -358,9 +358,9 @@ namespace VisionMaster.AppMainWindow
                 ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO info = new ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO();
                 info = ServerSDKManager.serverSDKManager.mVmInterfaceManager.GetAutoLoadSolution().Value;
                 bool isAuto = info.nIfAutoLoad == 1;
-                string tmpAcess = ConfigurationHelper.GetConfig("AutoLaunchAccess");
-                string selectAcess = accessMap.FirstOrDefault(q => q.Value == tmpAcess).Key;
-                if (string.IsNullOrWhiteSpace(selectAcess))
+                string autoLaunchAccess = ConfigurationHelper.GetConfig("AutoLaunchAccess");
+                string selectedAccess = accessMap.FirstOrDefault(q => q.Value == autoLaunchAccess).Key;
+                if (string.IsNullOrWhiteSpace(selectedAccess))
                     return;
 
                 bool result = false;
@@ -369,7 +369,7 @@ namespace VisionMaster.AppMainWindow
                 {
                     if (CodeManager.GetInstance().GetLoginUser() != default(AccessUser))
                     {
-                        switch (selectAcess)
+                        switch (selectedAccess)
                         {
                             case "操作员":
                                 CodeManager.GetInstance().GetOperatorCode(ref result, ref code);

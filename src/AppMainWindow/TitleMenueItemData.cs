@@ -694,8 +694,8 @@ namespace VisionMaster.AppMainWindow
 
         public void LogShow()//日志打开
         {
-            var UD = new UILogManager();
-            UD.ShowDialog();
+            var logWindow = new UILogManager();
+            logWindow.ShowDialog();
         }
         public static GlobalCommunication globalCommunication = null;
 
@@ -1104,8 +1104,8 @@ namespace VisionMaster.AppMainWindow
                     if (System.Windows.Application.Current != null)
                     {
                         System.Windows.Point p = System.Windows.Application.Current.MainWindow.PointToScreen(new System.Windows.Point(System.Windows.Application.Current.MainWindow.ActualWidth, 0));
-                        float x_zoomRatio = g.DpiX;
-                        float y_zoomRatio = g.DpiY;
+                        float dpiX = g.DpiX;
+                        float dpiY = g.DpiY;
                         var screen = WpfScreen.GetScreenFrom(UnRedoWindow);
 
                         // The main window's right edge is converted from screen pixels to
@@ -1114,22 +1114,22 @@ namespace VisionMaster.AppMainWindow
                         // width and a 12-unit margin. For example, at 144 DPI a screen X of 1920
                         // gives 1280 units, and a 1000-wide main window with a 242-wide list gives
                         // 1280 - 500 - 242 - 12 = 526.
-                        double left = (p.X * 96) / x_zoomRatio - System.Windows.Application.Current.MainWindow.ActualWidth / 2 - UnRedoWindow.ActualWidth - 12;
+                        double left = (p.X * 96) / dpiX - System.Windows.Application.Current.MainWindow.ActualWidth / 2 - UnRedoWindow.ActualWidth - 12;
                         // The window is centred vertically in the working area in DIPs, then
                         // offset by the working area's top. For example, at 96 DPI a working area
                         // 1040 high at top 0 with a 420-high window gives (1040 - 420) / 2 = 310.
-                        double top = ((screen.WorkingArea.Height * 96) / y_zoomRatio - UnRedoWindow.ActualHeight) / 2 + (screen.WorkingArea.Top * 96) / y_zoomRatio;
+                        double top = ((screen.WorkingArea.Height * 96) / dpiY - UnRedoWindow.ActualHeight) / 2 + (screen.WorkingArea.Top * 96) / dpiY;
 
                         // If the computed position runs past the working area's width or height in
                         // DIPs, it is clamped to 20 units short of that edge. Only the far edge is
                         // checked, so a negative left is kept as computed.
-                        if (left > screen.WorkingArea.Width * 96 / x_zoomRatio)
+                        if (left > screen.WorkingArea.Width * 96 / dpiX)
                         {
-                            left = screen.WorkingArea.Width * 96 / x_zoomRatio - 20;
+                            left = screen.WorkingArea.Width * 96 / dpiX - 20;
                         }
-                        if (top > screen.WorkingArea.Height * 96 / y_zoomRatio)
+                        if (top > screen.WorkingArea.Height * 96 / dpiY)
                         {
-                            top = screen.WorkingArea.Height * 96 / y_zoomRatio - 20;
+                            top = screen.WorkingArea.Height * 96 / dpiY - 20;
                         }
 
                         UnRedoWindow.Left = left;
@@ -1165,9 +1165,9 @@ namespace VisionMaster.AppMainWindow
                 if (module == null)
                 {
                     string filePath = AppDomain.CurrentDomain.BaseDirectory + "module(sp)\\x64\\Global\\GlobalVariableModule\\GlobalVariableModuleCs.dll";
-                    Assembly cmAssembly = Assembly.LoadFile(filePath);
-                    var cmType = cmAssembly.GetTypes().FirstOrDefault(p => typeof(IVmModule).IsAssignableFrom(p));
-                    Activator.CreateInstance(cmType, new object[] { VmSolution.Instance });
+                    Assembly variableAssembly = Assembly.LoadFile(filePath);
+                    var variableType = variableAssembly.GetTypes().FirstOrDefault(p => typeof(IVmModule).IsAssignableFrom(p));
+                    Activator.CreateInstance(variableType, new object[] { VmSolution.Instance });
 
                     module = VmSolution.Instance.Modules.FirstOrDefault(x => x.ID == 13000);
                 }
@@ -1286,13 +1286,13 @@ namespace VisionMaster.AppMainWindow
                     // The message is JSON with a "head" object. A "report" head carries errorCode,
                     // which is shown as a message, and an "updateScript" head carries msg, the new
                     // script text. Other types are ignored.
-                    dynamic a = JsonConvert.DeserializeObject(info);
-                    if (a == null)
+                    dynamic message = JsonConvert.DeserializeObject(info);
+                    if (message == null)
                     {
                         LogHelper.objLog.Error("DeserializeObject error,data:" + info);
                         return;
                     }
-                    var head = a.head;
+                    var head = message.head;
                     if (head == null)
                     {
                         LogHelper.objLog.Error("DeserializeObject msg miss head,data:" + info);
@@ -1316,7 +1316,7 @@ namespace VisionMaster.AppMainWindow
                             {
                                 break;
                             }
-                            string script = (string)a.head.msg;
+                            string script = (string)message.head.msg;
                             if (string.IsNullOrEmpty(script))
                             {
                                 return;
@@ -1348,9 +1348,9 @@ namespace VisionMaster.AppMainWindow
                 if (module == null)
                 {
                     string filePath = AppDomain.CurrentDomain.BaseDirectory + "module(sp)\\x64\\Global\\GlobalTriggerModule\\GlobalTriggerModuleCs.dll";
-                    Assembly cmAssembly = Assembly.LoadFile(filePath);
-                    var cmType = cmAssembly.GetTypes().FirstOrDefault(p => typeof(IVmModule).IsAssignableFrom(p));
-                    Activator.CreateInstance(cmType, new object[] { VmSolution.Instance });
+                    Assembly triggerAssembly = Assembly.LoadFile(filePath);
+                    var triggerType = triggerAssembly.GetTypes().FirstOrDefault(p => typeof(IVmModule).IsAssignableFrom(p));
+                    Activator.CreateInstance(triggerType, new object[] { VmSolution.Instance });
 
                     module = VmSolution.Instance.Modules.FirstOrDefault(x => x.ID == 14200);
                 }
@@ -1400,13 +1400,13 @@ namespace VisionMaster.AppMainWindow
                 return false;
             }
 
-            AccessUser lUser = CodeManager.Instance.GetLoginUser();
+            AccessUser loginUser = CodeManager.Instance.GetLoginUser();
             if (CodeManager.Instance.GetLoginUser() == AccessUser.Operater)
             {
                 return true;
             }
 
-            return (lUser == AccessUser.TechOperater && (module == null || !module.ConfigAvailable));
+            return (loginUser == AccessUser.TechOperater && (module == null || !module.ConfigAvailable));
         }
         /// <summary>
         /// Returns false and shows the first procedure found that is enabled and whose state is
@@ -1529,10 +1529,10 @@ namespace VisionMaster.AppMainWindow
         /// </summary>
         public void RunSet()
         {
-            FrontendWindow s = FrontendWindowInstanceHelper.GetFrontendWindow();
-            if (s != null)
+            FrontendWindow frontendWindow = FrontendWindowInstanceHelper.GetFrontendWindow();
+            if (frontendWindow != null)
             {
-                s.Activate();
+                frontendWindow.Activate();
             }
             else
             {
