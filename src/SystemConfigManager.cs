@@ -142,7 +142,7 @@ namespace VisionMaster
                 {
                     // Read from config once and then cached; any value other than "1", including a
                     // missing key, means false.
-                    _IsSlientExecute = VM.Utility.ConfigurationHelper.GetConfig("IfSlientExecute") == "1" ? true : false;
+                    _IsSlientExecute = VM.Utility.ConfigurationHelper.GetConfig("IfSlientExecute") == "1";
                 }
                 return _IsSlientExecute.Value;
             }
@@ -165,7 +165,7 @@ namespace VisionMaster
             {
                 if (_IsAllModuSlientExecute == null)
                 {
-                    _IsAllModuSlientExecute = VM.Utility.ConfigurationHelper.GetConfig("IfAllModuSlientExecute") == "1" ? true : false;
+                    _IsAllModuSlientExecute = VM.Utility.ConfigurationHelper.GetConfig("IfAllModuSlientExecute") == "1";
                 }
                 return _IsAllModuSlientExecute.Value;
             }

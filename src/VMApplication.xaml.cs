@@ -33,7 +33,7 @@ namespace VisionMaster
             : base()
         {
             //全局捕获UI线程异常    
-            DispatcherUnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(App_DispatcherUnhandledException); ;
+            DispatcherUnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(App_DispatcherUnhandledException);
             //全局捕获非UI线程异常    
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
             //捕获未处理任务线程异常    

@@ -355,8 +355,7 @@ namespace VisionMaster.AppMainWindow
         {
             try
             {
-                ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO info = new ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO();
-                info = ServerSDKManager.serverSDKManager.mVmInterfaceManager.GetAutoLoadSolution().Value;
+                ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO info = ServerSDKManager.serverSDKManager.mVmInterfaceManager.GetAutoLoadSolution().Value;
                 bool isAuto = info.nIfAutoLoad == 1;
                 string autoLaunchAccess = ConfigurationHelper.GetConfig("AutoLaunchAccess");
                 string selectedAccess = accessMap.FirstOrDefault(q => q.Value == autoLaunchAccess).Key;
@@ -468,8 +467,7 @@ namespace VisionMaster.AppMainWindow
         private int GetAutoLoadSolState()
         {
 
-            ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO info = new ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO();
-            info = ServerSDKManager.serverSDKManager.mVmInterfaceManager.GetAutoLoadSolution().Value;
+            ImvsSdkDefine.IMVS_AUTO_LOAD_SOLUTION_INFO info = ServerSDKManager.serverSDKManager.mVmInterfaceManager.GetAutoLoadSolution().Value;
             IsAutoLoad = info.nIfAutoLoad == 1;
             RefreshAccessVisible();
             RunState = (info.nExecuteStatus == 2 ? 1 : 0);
@@ -533,7 +531,7 @@ namespace VisionMaster.AppMainWindow
                     task.Settings.ExecutionTimeLimit = "PT0S";
                     task.Settings.DisallowStartIfOnBatteries = false;
                     task.Settings.RunOnlyIfIdle = false;
-                    IRegisteredTask regTask = folder1.RegisterTaskDefinition(AUTOSTARTTASK, task,
+                    folder1.RegisterTaskDefinition(AUTOSTARTTASK, task,
                                             (int)_TASK_CREATION.TASK_CREATE, null, null, _TASK_LOGON_TYPE.TASK_LOGON_INTERACTIVE_TOKEN, "");
                 }
                 catch (Exception ex)

@@ -80,7 +80,7 @@ namespace VisionMaster.AppMainWindow
             {
                 uint ret = ServerSDKManager.serverSDKManager.mSolutionManager.GetAutoSaveSolState();
                 // Only 1 counts as on. Any other value reads as off.
-                return ret == 1 ? true : false;
+                return ret == 1;
             }
             catch (VmException ex)
             {

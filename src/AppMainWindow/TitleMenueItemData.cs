@@ -1401,7 +1401,7 @@ namespace VisionMaster.AppMainWindow
             }
 
             AccessUser loginUser = CodeManager.Instance.GetLoginUser();
-            if (CodeManager.Instance.GetLoginUser() == AccessUser.Operater)
+            if (loginUser == AccessUser.Operater)
             {
                 return true;
             }
@@ -1487,7 +1487,7 @@ namespace VisionMaster.AppMainWindow
 
         public void GlobalScriptSigRun()
         {
-            int ret = ServerSDKManager.serverSDKManager.mGlobalModuleManager.GlobalScriptStartRunOnce();
+            ServerSDKManager.serverSDKManager.mGlobalModuleManager.GlobalScriptStartRunOnce();
             UILogManager.logCreate("信息", Apps.Localization.AppLocalizationService.GetLang("全局脚本执行一次"), false);
         }
         /// <summary>
