@@ -54,14 +54,14 @@ namespace VisionMaster
             WelcomeDialog animatedSplashScreenWindow = null;
             // Runs the splash screen on its own STA thread with its own dispatcher, so it keeps
             // animating while startup blocks the UI thread.
-            Thread t1 = new Thread(new ThreadStart(() =>
+            Thread splashThread = new Thread(new ThreadStart(() =>
             {
                 animatedSplashScreenWindow = new WelcomeDialog();
                 animatedSplashScreenWindow.ShowDialog();
             }));
-            t1.SetApartmentState(ApartmentState.STA);
-            t1.IsBackground = true;
-            t1.Start();
+            splashThread.SetApartmentState(ApartmentState.STA);
+            splashThread.IsBackground = true;
+            splashThread.Start();
             try
             {
                 // 启动前处理
@@ -139,7 +139,7 @@ namespace VisionMaster
             }
             // Polls until the splash thread has created its window; if startup fails faster than
             // that, the reference could still be null.
-            Thread t = new Thread(new ThreadStart(() =>
+            Thread afterStartThread = new Thread(new ThreadStart(() =>
             {
                 while (animatedSplashScreenWindow == null)
                 {
@@ -154,9 +154,9 @@ namespace VisionMaster
                 Program.AppAfterStart();
                 mWaitEvent.Set();
             }));
-            t.SetApartmentState(ApartmentState.STA);
-            t.IsBackground = true;
-            t.Start();
+            afterStartThread.SetApartmentState(ApartmentState.STA);
+            afterStartThread.IsBackground = true;
+            afterStartThread.Start();
             // Blocks the UI thread until the worker has finished with AppAfterStart.
             mWaitEvent.WaitOne();
             //配色

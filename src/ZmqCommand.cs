@@ -56,8 +56,8 @@ namespace VisionMaster
                 return;
             }
             // A linger of zero makes closing drop unsent messages instead of blocking shutdown.
-            int IsLinger = 0;
-            if (0 != Libzmq.zmq_setsockopt(socket, 17, ref IsLinger, 4))
+            int linger = 0;
+            if (0 != Libzmq.zmq_setsockopt(socket, 17, ref linger, 4))
             {
                 LogHelper.Error("二次开发模式启动:Linger设置失败！");
                 connectSuccess = false;
