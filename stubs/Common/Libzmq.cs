@@ -89,13 +89,8 @@ namespace Dorderix.Util
             return Native.zmq_connect(socket, endpoint);
         }
 
-        public static int zmq_recv(IntPtr socket, IntPtr buffer, int len, int flags)
-        {
-            return Receive(socket, buffer, len, flags);
-        }
-
         // Under Mono the runtime's own signals can break a waiting receive (EINTR); it is started again.
-        private static int Receive(IntPtr socket, IntPtr buffer, int len, int flags)
+        public static int zmq_recv(IntPtr socket, IntPtr buffer, int len, int flags)
         {
             int size;
             do
@@ -219,7 +214,7 @@ namespace Dorderix.Util
             OpenSocket entry = Find(socket);
             if (entry == null)
                 return -1;
-            int size = Receive(socket, entry.Buffer, LorvotecBufferSize, 0);
+            int size = zmq_recv(socket, entry.Buffer, LorvotecBufferSize, 0);
             if (size < 0)
                 return -1;
             buffer = entry.Buffer;
